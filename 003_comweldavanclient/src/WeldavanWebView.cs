@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+
+namespace com.weldavan.client
+{
+    public class WeldavanWebView : WebView
+    {
+        public WeldavanWebView() : base()
+        {
+
+        }
+    }
+}
