@@ -35,7 +35,7 @@ namespace com.weldavan.client
 
         public const String GUOMI_PREFIX = "guomi://";
 
-        public const String InitFileKey = "INIT_FILE_KEY_PLACEHOLDER";
+        public const String InitFileKey = "DCo8SEMfmNyC4WkBTALhI5z7FtXAGqLjHp7zkV/uyx0=";
 
         public Cookie LastJSessionCookie = null;
         public Dictionary<String, String> RuntimeEncKeys { get; set; }
