@@ -97,27 +97,27 @@ namespace com.weldavan.client
 
             // Generic defaults first; the branches below replace them only for the environments
             // they name.
-            env.AndroidSignKeyValue = "DEFAULT_SIGN_KEY_PLACEHOLDER";
-            env.IosSignKeyValue = "DEFAULT_SIGN_KEY_PLACEHOLDER";
-            env.AndroidEncKeyValue = "DEFAULT_ENC_KEY_PLACEHOLDER";
-            env.IosEncKeyValue = "DEFAULT_ENC_KEY_PLACEHOLDER";
+            env.AndroidSignKeyValue = "cd2f5870c1f29401693aeadf70ac7b6c";
+            env.IosSignKeyValue = "cd2f5870c1f29401693aeadf70ac7b6c";
+            env.AndroidEncKeyValue = "efBMywmY4zwNXHWrJfDb2c6p6hPE+wYS5OFVzgIPI9A=";
+            env.IosEncKeyValue = "efBMywmY4zwNXHWrJfDb2c6p6hPE+wYS5OFVzgIPI9A=";
 
 
             if ("建信灰度生产".Equals(envName) || "建信生产".Equals(envName))
             {
-                env.AndroidSignKeyValue = "ANDROID_SIGN_KEY_PLACEHOLDER";
-                env.IosSignKeyValue = "IOS_SIGN_KEY_PLACEHOLDER";
+                env.AndroidSignKeyValue = "d80ff6fc3b2c3ce58b934f2b8caf01b1";
+                env.IosSignKeyValue = "2c8dbea60c7884c8f81f4f8cc33db826";
 
-                env.AndroidEncKeyValue = "ANDROID_ENC_KEY_PLACEHOLDER";
-                env.IosEncKeyValue = "IOS_ENC_KEY_PLACEHOLDER";
+                env.AndroidEncKeyValue = "knKBU5XK0NQ7owUEB0aF8JG+dTiW8afGAroU8xCOMuA=";
+                env.IosEncKeyValue = "vKBbjbxUlnOR6oPSpZvuGZN2VKKoCuS85hkER7OKtNw=";
             }
             if ("建信云生产".Equals(envName))
             {
-                env.AndroidSignKeyValue = "CLOUD_KEY_PLACEHOLDER";
-                env.IosSignKeyValue = "CLOUD_KEY_PLACEHOLDER";
+                env.AndroidSignKeyValue = "DACOgw/zfFreGg+W29xZoPa5rcOTjpk6DLi0RnPDlvU=";
+                env.IosSignKeyValue = "DACOgw/zfFreGg+W29xZoPa5rcOTjpk6DLi0RnPDlvU=";
 
-                env.AndroidEncKeyValue = "CLOUD_KEY_PLACEHOLDER";
-                env.IosEncKeyValue = "CLOUD_KEY_PLACEHOLDER";
+                env.AndroidEncKeyValue = "DACOgw/zfFreGg+W29xZoPa5rcOTjpk6DLi0RnPDlvU=";
+                env.IosEncKeyValue = "DACOgw/zfFreGg+W29xZoPa5rcOTjpk6DLi0RnPDlvU=";
             }
 
             return env;

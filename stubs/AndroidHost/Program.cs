@@ -45,6 +45,7 @@ namespace AndroidHost
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(data, ".config"));
             Environment.SetEnvironmentVariable("ANDROID_ROOT", Path.Combine(data, "system"));
             Directory.CreateDirectory(Path.Combine(data, ".local", "share"));
+            Directory.CreateDirectory(Path.Combine(data, "Documents"));
             if (settings.ContainsKey("display"))
             {
                 Environment.SetEnvironmentVariable("PHONE_DISPLAY", settings["display"]);
@@ -122,9 +123,10 @@ namespace AndroidHost
                 {
                     continue;
                 }
-                if (!Platform.Answer(line))
+                string typed = line;
+                if (!Platform.Answer(typed))
                 {
-                    Essentials.MainThread.BeginInvokeOnMainThread(() => Type(line));
+                    Essentials.MainThread.BeginInvokeOnMainThread(() => Type(typed));
                 }
             }
             quit.Set();

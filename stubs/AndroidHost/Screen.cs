@@ -54,7 +54,7 @@ namespace AndroidHost
             {
                 element.PropertyChanged += (sender, e) =>
                 {
-                    if (e.PropertyName == "Text" || e.PropertyName == "IsVisible")
+                    if (e.PropertyName == "Text" || e.PropertyName == "IsVisible" || (e.PropertyName == "Source" && sender is Image))
                     {
                         Changed((VisualElement)sender, e.PropertyName);
                     }
@@ -129,6 +129,10 @@ namespace AndroidHost
                 if (parts[1] == "IsVisible")
                 {
                     Platform.Show("[view] " + parts[0] + (view.IsVisible ? " shown" : " hidden"));
+                }
+                else if (parts[1] == "Source")
+                {
+                    Platform.Show("[view] " + parts[0] + " image " + ((view as Image)?.Source as FileImageSource)?.File);
                 }
                 else if (IsOnScreen(view))
                 {
