@@ -102,6 +102,7 @@ namespace FundServer
             string path = context.Request.Path.Value ?? "";
             if (context.Request.Method == "GET" && path.EndsWith(".png"))
             {
+                Printed("[server] GET " + path);
                 context.Response.ContentType = "image/png";
                 await context.Response.Body.WriteAsync(AdImage());
                 return;
@@ -136,7 +137,7 @@ namespace FundServer
                 }
                 answer = Answer(path, context, data, files.Select(f => f.Key).ToList(), decodedFiles);
             }
-            Printed("[server] " + path + " sign " + fields.GetValueOrDefault("d6") + " -> " + code);
+            string zipped = "";
             if (!context.Request.Cookies.ContainsKey("JSESSIONID") || path.EndsWith("/app/clientVersionCheck.do"))
             {
                 context.Response.Cookies.Append("JSESSIONID", Guid.NewGuid().ToString("N"), new CookieOptions { Path = "/" });
@@ -150,11 +151,13 @@ namespace FundServer
                 {
                     bytes = Gzip(bytes);
                     zip = "1";
+                    zipped = " (gzip)";
                 }
                 string d9 = fields.GetValueOrDefault("d4") == "1" ? await SecurityUtils.Encrypt(encKeys[d5], bytes) : Convert.ToBase64String(bytes);
                 reply.AddRange(new[] { "d1=" + fields.GetValueOrDefault("d1"), "d2=" + DateTimeOffset.Now.ToUnixTimeMilliseconds(), "d3=" + zip,
                     "d4=" + fields.GetValueOrDefault("d4"), "d5=" + d5, "d6=" + fields.GetValueOrDefault("d6"), "d9=" + d9, "d10=" + d10 });
             }
+            Printed("[server] " + path + " sign " + fields.GetValueOrDefault("d6") + " -> " + code + zipped);
             context.Response.ContentType = "text/plain; charset=utf-8";
             await context.Response.WriteAsync(string.Join("&", reply));
         }
