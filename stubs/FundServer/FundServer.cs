@@ -15,6 +15,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
+using System.Text.Encodings.Web;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Web;
@@ -30,6 +31,7 @@ namespace FundServer
 {
     public class FundServer
     {
+        private static readonly JsonSerializerOptions json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         private readonly ConcurrentDictionary<string, string> encKeys = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> signKeys = new ConcurrentDictionary<string, string>();
         private readonly JsonObject settings;
@@ -276,7 +278,7 @@ namespace FundServer
                         new NameValue("国密服务器", "guomi://127.0.0.1:" + httpsPort + prefix)
                     };
                 }
-                return JsonSerializer.Serialize(check);
+                return JsonSerializer.Serialize(check, json);
             }
             if (path.EndsWith("/app/queryClientConfig.do"))
             {
@@ -286,7 +288,7 @@ namespace FundServer
                 {
                     openPage["ImgUrl"] = HttpUrl + prefix + (string)openPage["ImgUrl"];
                 }
-                return config.ToJsonString();
+                return config.ToJsonString(json);
             }
             if (path.EndsWith("/app/recordClientInfo.do"))
             {
@@ -303,7 +305,7 @@ namespace FundServer
             {
                 uploads.Add(new JsonObject { ["name"] = fileNames[i], ["size"] = files[i].Length, ["sha256"] = Convert.ToHexString(SHA256.HashData(files[i])) });
             }
-            return new JsonObject { ["path"] = path, ["fields"] = received, ["files"] = uploads }.ToJsonString();
+            return new JsonObject { ["path"] = path, ["fields"] = received, ["files"] = uploads }.ToJsonString(json);
         }
 
         private static byte[] AdImage()

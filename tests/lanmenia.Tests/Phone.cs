@@ -143,6 +143,23 @@ namespace lanmenia.Tests
         }
 
         /// <summary>
+        /// Waits for a line shown at any time, in whatever order it came.
+        /// </summary>
+        public string Shown(string pattern)
+        {
+            int mark = read;
+            read = 0;
+            try
+            {
+                return WaitFor(pattern);
+            }
+            finally
+            {
+                read = Math.Max(read, mark);
+            }
+        }
+
+        /// <summary>
         /// Waits for the next line shown (after those already read) that matches the pattern.
         /// </summary>
         public string WaitFor(string pattern, int seconds = 30)

@@ -60,7 +60,7 @@ namespace lanmenia.Tests
             {
                 data = phone.Data;
                 phone.AtHome();
-                phone.WaitFor(@"^\[imssdk\] ready");
+                phone.Shown(@"^\[imssdk\] ready");
                 phone.Type("swipe 3");
                 phone.WaitFor(@"^\[view\] mainLayout shown");
                 server.WaitFor(@"^\[server\] GET /gmmob/ad/open\.png");
