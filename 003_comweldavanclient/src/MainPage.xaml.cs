@@ -727,7 +727,7 @@ namespace com.weldavan.client
             {
                 LogManager.ResumeLogging();
             }
-            else
+            else if (LogManager.IsLoggingEnabled())
             {
                 LogManager.SuspendLogging();
             }
@@ -953,6 +953,8 @@ namespace com.weldavan.client
             {
                 isEnable = true;
             }
+            GlobalData.Instance.AllowLog = isEnable;
+            await LogStart();
             if (!string.IsNullOrEmpty(command.CallBack))
             {
                 string boolValue = "";
@@ -2639,7 +2641,7 @@ namespace com.weldavan.client
                 if (page.OperateResult == GesturePasswordPage.Result.SetPasswordSkip)
                 {
                     //设置取消
-                    var secData = "0002,'取消',''";
+                    var secData = "'0002','取消',''";
                     var js = lastNativeCommand.CallBack + "(" + secData + ")";
                     Eval(js);
                 }

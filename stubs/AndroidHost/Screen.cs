@@ -43,7 +43,12 @@ namespace AndroidHost
         /// </summary>
         public void Show(Page page)
         {
+            // each view gets its platform renderer, as on the phone
             page.IsPlatformEnabled = true;
+            foreach (var view in Descendants(page).OfType<VisualElement>())
+            {
+                view.IsPlatformEnabled = true;
+            }
             var display = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
             page.Layout(new Rectangle(0, 0, display.Width / display.Density, display.Height / display.Density));
             var named = Named(page).ToList();
