@@ -80,7 +80,22 @@ namespace lanmenia.Tests
             throw new Xunit.Sdk.XunitException("the server printed no line matching " + pattern + ":\n" + string.Join("\n", Lines));
         }
 
-        public async Task DisposeAsync() => await Instance.StopAsync();
+        /// <summary>
+        /// The server goes down: every call to it fails.
+        /// </summary>
+        public async Task Stop()
+        {
+            await Instance.StopAsync();
+            Instance = null;
+        }
+
+        public async Task DisposeAsync()
+        {
+            if (Instance != null)
+            {
+                await Instance.StopAsync();
+            }
+        }
     }
 
     /// <summary>
@@ -217,7 +232,36 @@ namespace lanmenia.Tests
             return this;
         }
 
-        public bool HasExited => process.WaitForExit(10000);
+        /// <summary>
+        /// Past the welcome carousel, with the server's client config applied (its ad image is
+        /// downloaded last).
+        /// </summary>
+        public Phone Configured()
+        {
+            Type("swipe 3");
+            WaitFor(@"^\[view\] mainLayout shown");
+            Shown(@"^\[titlebar\] hidden");
+            string images = Path.Combine(Data, "Documents", "image");
+            for (int i = 0; i < 300 && !(Directory.Exists(images) && Directory.GetFiles(images, "*.png", SearchOption.AllDirectories).Any()); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// Everything shown so far.
+        /// </summary>
+        public List<string> Lines
+        {
+            get
+            {
+                lock (lines)
+                {
+                    return lines.ToList();
+                }
+            }
+        }
 
         public void Dispose()
         {
