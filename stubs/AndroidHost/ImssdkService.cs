@@ -19,19 +19,7 @@ namespace AndroidHost
 {
     public class ImssdkService : IImssdkService
     {
-        public static string CertFolder
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("IMS_CERT_DIR");
-                if (string.IsNullOrEmpty(folder))
-                {
-                    folder = Path.Combine(Path.GetTempPath(), "lanmenia-ims-certs");
-                }
-                Directory.CreateDirectory(folder);
-                return folder;
-            }
-        }
+        public static string CertFolder => Directory.CreateDirectory(Environment.GetEnvironmentVariable("IMS_CERT_DIR")).FullName;
 
         private static string CertPath(string username, string ext)
         {

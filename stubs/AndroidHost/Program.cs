@@ -4,7 +4,8 @@
 // lines (see README).
 //
 // Settings: --data DIR (the phone's storage, default ./phone-data), --display WxH@DENSITY
-// (pixels), --certs DIR (the IMS certificate folder the fund server stand-in reads),
+// (pixels), --certs DIR (the IMS certificate folder the fund server stand-in reads, default
+// DIR/certs of --data),
 // --config FILE (client config whose BaseConfig entries, e.g. ServerUrlList, are applied with
 // SecurityStoreUtils.UpdateInitFile before the app starts).
 using System;
@@ -50,10 +51,7 @@ namespace AndroidHost
             {
                 Environment.SetEnvironmentVariable("PHONE_DISPLAY", settings["display"]);
             }
-            if (settings.ContainsKey("certs"))
-            {
-                Environment.SetEnvironmentVariable("IMS_CERT_DIR", Path.GetFullPath(settings["certs"]));
-            }
+            Environment.SetEnvironmentVariable("IMS_CERT_DIR", Path.GetFullPath(settings.GetValueOrDefault("certs", Path.Combine(data, "certs"))));
 
             Essentials.MainThread.InvokeOnMainThreadAsync(() => Start(settings.GetValueOrDefault("config"))).Wait();
 

@@ -16,7 +16,7 @@ namespace FundServer
             {
                 settings[args[i].TrimStart('-')] = args[i + 1];
             }
-            string certs = settings.GetValueOrDefault("certs", Path.Combine(Path.GetTempPath(), "lanmenia-ims-certs"));
+            string certs = Path.GetFullPath(settings.GetValueOrDefault("certs", Path.Combine("phone-data", "certs")));
             var server = new FundServer(int.Parse(settings.GetValueOrDefault("http", "18080")), int.Parse(settings.GetValueOrDefault("https", "18443")),
                 settings.GetValueOrDefault("settings", Path.Combine(AppContext.BaseDirectory, "server-settings.json")), certs);
             await server.StartAsync();
