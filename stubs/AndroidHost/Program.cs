@@ -124,7 +124,17 @@ namespace AndroidHost
                 string typed = line;
                 if (!Platform.Answer(typed))
                 {
-                    Essentials.MainThread.BeginInvokeOnMainThread(() => Type(typed));
+                    Essentials.MainThread.BeginInvokeOnMainThread(() =>
+                    {
+                        try
+                        {
+                            Type(typed);
+                        }
+                        catch (Exception e) when (e is InvalidOperationException || e is FormatException || e is UriFormatException)
+                        {
+                            Platform.Show("[?] '" + typed + "' can't be done on this screen: " + e.Message);
+                        }
+                    });
                 }
             }
             quit.Set();
