@@ -73,7 +73,7 @@ namespace com.weldavan.client
                 {
                     strUrl = strUrl.Replace("jalmera://", "https://");
                 }
-                if (strUrl.StartsWith(GlobalData.Instance.PageUrlPrefix))
+                if (GlobalData.Instance.IsPageUrl(strUrl))
                 {
                     string strQuery = uri.Query;
                     if (!string.IsNullOrEmpty(strQuery))
@@ -88,14 +88,14 @@ namespace com.weldavan.client
                             string[] arr = item.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
                             if (arr.Length >= 2 && !string.IsNullOrEmpty(arr[0]) && !string.IsNullOrEmpty(arr[1]))
                             {
-                                if (reqDic.ContainsKey(arr[0]))
-                                    reqDic.Remove(arr[0]);
+                                if (reqDic.ContainsKey(arr[0].ToLower()))
+                                    reqDic.Remove(arr[0].ToLower());
                                 reqDic.Add(arr[0].ToLower(), HttpUtility.UrlDecode(arr[1], Encoding.UTF8));
 
                             }
                             else if (arr.Length >= 1)
                             {
-                                reqDic.Add(arr[0].ToLower(), "");
+                                reqDic[arr[0].ToLower()] = "";
                               }
                         }
 

@@ -25,16 +25,19 @@ namespace com.weldavan.client
         /// <returns>加密后的字节数组</returns>
         public static byte[] Encrypt(byte[] src, byte[] key)
         {
-            RijndaelManaged rm = new RijndaelManaged();
-            rm.Key = key;
-            rm.Mode = CipherMode.ECB;
-            rm.Padding = PaddingMode.PKCS7;
+            using (RijndaelManaged rm = new RijndaelManaged())
+            {
+                rm.Key = key;
+                rm.Mode = CipherMode.ECB;
+                rm.Padding = PaddingMode.PKCS7;
 
-            var ic = rm.CreateEncryptor();
+                using (var ic = rm.CreateEncryptor())
+                {
+                    var data = ic.TransformFinalBlock(src, 0, src.Length);
 
-            var data = ic.TransformFinalBlock(src, 0, src.Length);
-
-            return data;
+                    return data;
+                }
+            }
             
         }
 
@@ -91,16 +94,19 @@ namespace com.weldavan.client
         /// <returns>解密后的字节数组</returns>
         public static byte[] Decrypt(byte[] src, byte[] key)
         {
-            RijndaelManaged rm = new RijndaelManaged();
-            rm.Key = key;
-            rm.Mode = CipherMode.ECB;
-            rm.Padding = PaddingMode.PKCS7;
+            using (RijndaelManaged rm = new RijndaelManaged())
+            {
+                rm.Key = key;
+                rm.Mode = CipherMode.ECB;
+                rm.Padding = PaddingMode.PKCS7;
 
-            var ic = rm.CreateDecryptor();
+                using (var ic = rm.CreateDecryptor())
+                {
+                    var data = ic.TransformFinalBlock(src, 0, src.Length);
 
-            var data = ic.TransformFinalBlock(src, 0, src.Length);
-
-            return data;
+                    return data;
+                }
+            }
          
         }
 

@@ -98,6 +98,16 @@ namespace com.weldavan.client
             }
         }
 
+        /// <summary>
+        /// 是否为本应用的页面：以 PageUrlPrefix 开头，且前缀之后是路径、查询、锚点或结尾
+        /// </summary>
+        public bool IsPageUrl(String url)
+        {
+            String prefix = PageUrlPrefix;
+            return url.StartsWith(prefix, StringComparison.Ordinal)
+                && (url.Length == prefix.Length || "/?#".IndexOf(url[prefix.Length]) >= 0);
+        }
+
         private GlobalData()
         {
             RuntimeDatas = new RuntimeData();

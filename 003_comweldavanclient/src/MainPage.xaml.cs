@@ -209,7 +209,7 @@ namespace com.weldavan.client
             lastNativeCommand = command;
             if (command == null) return;
 
-            if (lastVisitUrl.StartsWith(GlobalData.Instance.PageUrlPrefix))
+            if (GlobalData.Instance.IsPageUrl(lastVisitUrl))
             {
                 if (logger.IsDebugEnabled)
                 {
@@ -1208,13 +1208,19 @@ namespace com.weldavan.client
                     if (content.Length > 700 * 1024)
                     {
                         int ratio = content.Length * 100 / 700 / 1024;
-                        var bitmap = SKBitmap.Decode(content);
-                        bitmap = bitmap.Resize(new SKSizeI( bitmap.Width*100/ratio , bitmap.Height * 100 / ratio), SKFilterQuality.High);
-                        using (var memStream = new MemoryStream())
-                        using (var wstream = new SKManagedWStream(memStream))
+                        //不是图片时解码得到 null，无法缩小，保留原内容
+                        using (var bitmap = SKBitmap.Decode(new MemoryStream(content)))
                         {
-                            bitmap.Encode(wstream, SKEncodedImageFormat.Png, 100);
-                            content = memStream.ToArray();
+                            if (bitmap != null)
+                            {
+                                using (var resized = bitmap.Resize(new SKSizeI( bitmap.Width*100/ratio , bitmap.Height * 100 / ratio), SKFilterQuality.High))
+                                using (var memStream = new MemoryStream())
+                                using (var wstream = new SKManagedWStream(memStream))
+                                {
+                                    resized.Encode(wstream, SKEncodedImageFormat.Png, 100);
+                                    content = memStream.ToArray();
+                                }
+                            }
                         }
                     }
                 }
@@ -2938,6 +2944,12 @@ namespace com.weldavan.client
         void AdImage_Tapped(System.Object sender, System.EventArgs e)
         {
             this.jumpToAd = true;
+            //启动时已经打开首页，直接跳转到广告页
+            if (lastVisitUrl.StartsWith(GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl)
+                && GlobalData.Instance.InitConfig.OpenPageConfig != null && !string.IsNullOrEmpty(GlobalData.Instance.InitConfig.OpenPageConfig.JumpUrl))
+            {
+                PageRedirect(GlobalData.Instance.InitConfig.OpenPageConfig.JumpUrl);
+            }
             ButtonGoHome_Clicked(sender, e);
         }
     }

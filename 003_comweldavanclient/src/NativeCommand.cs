@@ -61,8 +61,9 @@ namespace com.weldavan.client
 
         /// <summary>
         /// Splits a query string on '&amp;' and then on the first '=' only, so values may
-        /// themselves contain '='. A pair whose value is empty, as in "a=", is skipped, while a
-        /// bare "a" is stored with an empty value. Later duplicates replace earlier ones.
+        /// themselves contain '='. A pair whose value is empty, as in "a=", and a bare "a" are
+        /// stored with an empty value; a pair with no name, as in "=v", is skipped. Later
+        /// duplicates replace earlier ones.
         /// </summary>
         public static Dictionary<String, String> parseUrlData(String value, bool valueNeedDecode)
         {
@@ -89,7 +90,7 @@ namespace com.weldavan.client
                         }
                     }
                 }
-                else if (nameValues.Length >= 1)
+                else if (nameValues.Length >= 1 && !par.StartsWith("="))
                 {
                     //没有'='，参数值为空
                     datas[nameValues[0]] = "";

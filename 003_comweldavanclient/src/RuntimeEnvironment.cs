@@ -85,7 +85,7 @@ namespace com.weldavan.client
                 envUrlPrefix.Add(new NameValue(envName + "普通服务器", "https://cloud.fund-portal.example/gmmob"));
                 envUrlPrefix.Add(new NameValue(envName + "国密服务器", "guomi://sm-cloud.fund-portal.example:2443/gmmob"));
                 guomiServerUrl = "sm-cloud.fund-portal.example";
-                guomiPort = 1443;
+                guomiPort = 2443;
             }
 
             RuntimeEnvironment env = new RuntimeEnvironment(envName,

@@ -23,20 +23,22 @@ namespace com.weldavan.client
         {
             // The Aes instance is used only to produce a random 32-byte key, which is returned as
             // Base64 text (44 characters). The mode and padding settings do not affect the key.
-            Aes aesAlg = Aes.Create();
-            aesAlg.KeySize = 256;
-            aesAlg.BlockSize = 128;
-            aesAlg.Mode = CipherMode.CBC;
-            aesAlg.Padding = PaddingMode.PKCS7;
-            aesAlg.GenerateKey();
-            string key = Convert.ToBase64String(aesAlg.Key);
-            return key;
+            using (Aes aesAlg = Aes.Create())
+            {
+                aesAlg.KeySize = 256;
+                aesAlg.BlockSize = 128;
+                aesAlg.Mode = CipherMode.CBC;
+                aesAlg.Padding = PaddingMode.PKCS7;
+                aesAlg.GenerateKey();
+                string key = Convert.ToBase64String(aesAlg.Key);
+                return key;
+            }
         }
 
         /// <summary>
         /// Encrypts a whole file to a new file written as IV then ciphertext. Errors are logged and
-        /// swallowed, so a missing input shows up only in the log and the returned task still
-        /// completes normally.
+        /// the output file is removed, so after a missing input or a failure midway there is no
+        /// output file and an upload of it fails.
         /// </summary>
         public static async Task Encrypt(string key, string inputFile, string outputFile)
         {
@@ -99,13 +101,14 @@ namespace com.weldavan.client
             catch (Exception ex)
             {
                 logger.Error(ex, "Encrypt error: " + ex.Message);
+                File.Delete(outputFile);
             }
         }
 
         /// <summary>
         /// Writes IV plus ciphertext to the caller's stream. The CryptoStream closes outputStream
         /// when it is disposed, so the stream cannot be written to afterwards, although a
-        /// MemoryStream can still be read with ToArray. Exceptions are logged, not thrown.
+        /// MemoryStream can still be read with ToArray. Exceptions are logged and thrown again.
         /// </summary>
         public static async Task Encrypt(byte[] key, byte[] src, Stream outputStream)
         {
@@ -132,6 +135,7 @@ namespace com.weldavan.client
             catch (Exception ex)
             {
                 logger.Error(ex, "Encrypt error: " + ex.Message);
+                throw;
             }
         }
 
@@ -154,8 +158,7 @@ namespace com.weldavan.client
         }
 
         /// <summary>
-        /// Returns Base64 of IV plus ciphertext. If the inner call logs an error, this returns
-        /// whatever bytes were written before the failure, possibly an empty string, and not null.
+        /// Returns Base64 of IV plus ciphertext, or null when the encryption fails.
         /// </summary>
         public static async Task<string> Encrypt(byte[] key, byte[] src)
         {
@@ -196,8 +199,8 @@ namespace com.weldavan.client
 
         /// <summary>
         /// Reverse of the file Encrypt: the first 16 bytes are the IV and the rest is ciphertext.
-        /// Errors are logged and swallowed, so a wrong key or corrupt data may leave a partial
-        /// output file.
+        /// Errors are logged and the output file is removed, so a wrong key or corrupt data leaves
+        /// no partial output file.
         /// </summary>
         public static async Task Decrypt(string key, string inputFile, string outputFile)
         {
@@ -267,6 +270,7 @@ namespace com.weldavan.client
             catch (Exception ex)
             {
                 logger.Error(ex, "Decrypt error: " + ex.Message);
+                File.Delete(outputFile);
             }
         }
 
@@ -381,9 +385,8 @@ namespace com.weldavan.client
         public static async Task<string> DecryptToString(byte[] key, Stream inStream)
         {
             var rs = await Decrypt(key, inStream);
-            // When Decrypt returns null after a logged error, GetString throws
-            // ArgumentNullException to the caller.
-            return Encoding.UTF8.GetString(rs);
+            // When Decrypt returns null after a logged error, this returns null too.
+            return rs == null ? null : Encoding.UTF8.GetString(rs);
         }
 
         public static async Task<string> DecryptToString(string key, Stream inStream)
@@ -396,26 +399,26 @@ namespace com.weldavan.client
         public static async Task<string> DecryptToString(byte[] key, string src)
         {
             var rs = await Decrypt(key, src);
-            // src is Base64 ciphertext. A null result from Decrypt makes GetString throw.
-            return Encoding.UTF8.GetString(rs);
+            // src is Base64 ciphertext. A null result from Decrypt is returned as null.
+            return rs == null ? null : Encoding.UTF8.GetString(rs);
         }
 
         public static async Task<string> DecryptToString(string key, string src)
         {
             var rs = await Decrypt(key, src);
-            return Encoding.UTF8.GetString(rs);
+            return rs == null ? null : Encoding.UTF8.GetString(rs);
         }
 
         public static async Task<string> DecryptToString(byte[] key, byte[] src)
         {
             var rs = await Decrypt(key, src);
-            return Encoding.UTF8.GetString(rs);
+            return rs == null ? null : Encoding.UTF8.GetString(rs);
         }
 
         public static async Task<string> DecryptToString(string key, byte[] src)
         {
             var rs = await Decrypt(key, src);
-            return Encoding.UTF8.GetString(rs);
+            return rs == null ? null : Encoding.UTF8.GetString(rs);
         }
     }
 }

@@ -85,14 +85,22 @@ namespace com.weldavan.client
 
                 content = multiContent;
 
-                foreach (var fileName in uploadFiles)
+                try
                 {
-                    // The full path is sent as the part's file name. A missing file throws here,
-                    // before anything is sent.
-                    var streamContent = new StreamContent(File.Open(fileName, FileMode.Open));
-                    streamContent.Headers.Add("Content-Type", "application/octet-stream");
+                    foreach (var fileName in uploadFiles)
+                    {
+                        // The full path is sent as the part's file name. A missing file throws
+                        // here, before anything is sent, and closes the files opened before it.
+                        var streamContent = new StreamContent(File.OpenRead(fileName));
+                        streamContent.Headers.Add("Content-Type", "application/octet-stream");
 
-                    multiContent.Add(streamContent, "file", fileName);
+                        multiContent.Add(streamContent, "file", fileName);
+                    }
+                }
+                catch
+                {
+                    multiContent.Dispose();
+                    throw;
                 }
             }
             else
@@ -180,11 +188,19 @@ namespace com.weldavan.client
 
             if (files != null && files.Length != 0)
             {
-                foreach (string fileName in files)
+                try
                 {
-                    var streamContent = new StreamContent(File.Open(fileName, FileMode.Open));
+                    foreach (string fileName in files)
+                    {
+                        var streamContent = new StreamContent(File.OpenRead(fileName));
 
-                    content.Add(streamContent, "file", fileName);
+                        content.Add(streamContent, "file", fileName);
+                    }
+                }
+                catch
+                {
+                    content.Dispose();
+                    throw;
                 }
             }
 

@@ -33,6 +33,19 @@ namespace lanmenia.Tests
         }
     }
 
+    public class RuntimeEnvironmentTests
+    {
+        [Fact]
+        public void EachEnvironmentsSecureChannelPortIsTheOneOfItsServerUrl()
+        {
+            foreach (var name in new[] { "建信生产", "建信灰度生产", "建信云生产" })
+            {
+                var environment = RuntimeEnvironment.GetInstance(name);
+                Assert.Contains(environment.ServerUrlPrefix, n => n.Value.StartsWith("guomi://" + environment.ImsServerUrl + ":" + environment.ImsPort + "/"));
+            }
+        }
+    }
+
     public class NativeCommandTests
     {
         [Fact]

@@ -281,6 +281,7 @@ namespace lanmenia.Tests
                 {
                     Assert.True(bitmap.Width < 600 && bitmap.Height < 600);
                 }
+                Assert.StartsWith("[eval] cb(true,\"\",\"AAAA", phone.Call("readImageThumbnail?filePath=" + huge + "&isEnc=false"));
                 string small = Picked(phone, "filePicker?title=t&filetype=3&multi=0", Files.SmallPng);
                 string same = Regex.Unescape(Regex.Match(phone.Call("readImageThumbnail?filePath=" + small + "&isEnc=false"), "cb\\(true,\"\",\"(.*)\"\\)").Groups[1].Value);
                 Assert.Equal(File.ReadAllBytes(Files.SmallPng), Convert.FromBase64String(same));
@@ -416,6 +417,9 @@ namespace lanmenia.Tests
                 phone.WaitFor(@"^\[page\] https://news");
                 phone.Type("ccbfundapp://supportCommand?funcName=tel&nativeCallBack=outside");
                 phone.Type("ccbfundapp://pageRedirect?url=h%2FFund.do");
+                phone.Type(Phone.Prefix + "-other/x");
+                phone.WaitFor(@"-other/x");
+                phone.Type("ccbfundapp://supportCommand?funcName=tel&nativeCallBack=outside");
                 phone.Type(Phone.Prefix + "/h/Mine.do");
                 phone.WaitFor(@"/h/Mine\.do");
                 Assert.Equal("[eval] inside(true)", phone.Call("supportCommand?funcName=tel", "inside"));
@@ -430,6 +434,8 @@ namespace lanmenia.Tests
             {
                 phone.Type("applink jalmera://web.fund-portal.example/gmmob/link?a=jump&p=" + HttpUtility.UrlEncode(Phone.Prefix + "/h/Link.do"));
                 Assert.StartsWith("[page] " + Phone.Prefix + "/h/Link.do", phone.WaitFor(@"^\[page\]"));
+                phone.Type("applink jalmera://web.fund-portal.example/gmmob/link?a=jump&A=jump&flag&flag&p=" + HttpUtility.UrlEncode(Phone.Prefix + "/h/Twice.do"));
+                Assert.StartsWith("[page] " + Phone.Prefix + "/h/Twice.do", phone.WaitFor(@"^\[page\]"));
                 phone.Type("applink jalmera://elsewhere.example/x?a=jump&p=" + HttpUtility.UrlEncode(Phone.Prefix + "/h/No.do"));
                 Assert.Equal("[eval] cb(true)", phone.Call("isProduct"));
                 Assert.DoesNotContain(phone.Lines, l => l.Contains("/h/No.do"));

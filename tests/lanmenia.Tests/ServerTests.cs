@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -6,6 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using com.weldavan.client;
 using Xunit;
 
 namespace lanmenia.Tests
@@ -52,6 +54,19 @@ namespace lanmenia.Tests
             Assert.True(refused >= 0);
             Assert.Contains(lines.Skip(refused), l => l.Contains("clientVersionCheck.do sign 1 -> 0000"));
             Assert.EndsWith("query.do sign 1 -> 0000", lines.Last(l => l.Contains("query.do")));
+        }
+
+        [Fact]
+        public async Task UploadReadsAFileThatIsOpenElsewhere()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "note");
+            using (File.OpenRead(file))
+            {
+                var response = await ServerTools.GetInstance(server.Instance.HttpUrl)
+                    .PostUrlToStringAsync("/gmmob/app/upload.do", new Dictionary<string, string> { { "d1", "1" } }, null, new List<string> { file });
+                Assert.StartsWith("code=", response.ResponseData);
+            }
         }
 
         [Fact]

@@ -131,6 +131,11 @@ namespace lanmenia.Tests
             await SecurityUtils.Encrypt(key, plain, encrypted);
             await SecurityUtils.Decrypt(key, encrypted, back);
             Assert.Equal(new byte[5000], File.ReadAllBytes(back));
+
+            // a failure leaves no partial output file and gives no ciphertext
+            await SecurityUtils.Decrypt(SecurityUtils.GenerateKey(), encrypted, back);
+            Assert.False(File.Exists(back));
+            Assert.Null(await SecurityUtils.Encrypt(new byte[5], "基金 data"));
         }
 
         [Fact]
