@@ -19,9 +19,9 @@ namespace com.weldavan.client
         private List<SKPoint> lockList;
         private List<SKPoint> thumbnailPointList;
         private SKPoint lastPosition;
-        // width/8 => pointrediu*2*2 = 1/4W
-        private float pointRadios;
-        private float thumbnailPointRadios;
+        // width/8 => pointRadius*2*2 = 1/4W
+        private float pointRadius;
+        private float thumbnailPointRadius;
         private string tempPassword = "";
         private WorkMode operateMode;
         private int setPasswordStep;
@@ -63,26 +63,26 @@ namespace com.weldavan.client
             this.buttonForget.IsVisible = showForget;
             this.buttonChange.IsVisible = showChangeLogin;
             this.lockList = new List<SKPoint>();
-            pointRadios = (float)DeviceDisplay.MainDisplayInfo.Width / 16f;
+            pointRadius = (float)DeviceDisplay.MainDisplayInfo.Width / 16f;
             for (int i=0; i<3; i++)
             {
                 for(int j=0; j<3; j++)
                 {
-                    double pointX = pointRadios*2*2.0 + j*2*2*pointRadios;
-                    double pointY = pointRadios*2*1.5 + i*2*2*pointRadios;
+                    double pointX = pointRadius*2*2.0 + j*2*2*pointRadius;
+                    double pointY = pointRadius*2*1.5 + i*2*2*pointRadius;
                     lockList.Add(new SKPoint((float)pointX, (float)pointY));
                 }
             }
             // 这里的H设置和UI layout一致
             this.thumbnailPointList = new List<SKPoint>();
-            thumbnailPointRadios = (float)(this.thumbnailCanvas.HeightRequest*DeviceDisplay.MainDisplayInfo.Density/14);
-            var startPointX = DeviceDisplay.MainDisplayInfo.Width/2 - thumbnailPointRadios*4;
+            thumbnailPointRadius = (float)(this.thumbnailCanvas.HeightRequest*DeviceDisplay.MainDisplayInfo.Density/14);
+            var startPointX = DeviceDisplay.MainDisplayInfo.Width/2 - thumbnailPointRadius*4;
             for(int i=0; i<3; i++)
             {
                 for(int j=0; j<3; j++)
                 {
-                    double pointX = startPointX + j*2*2*thumbnailPointRadios;
-                    float pointY = thumbnailPointRadios*3 + i*2*2*thumbnailPointRadios;
+                    double pointX = startPointX + j*2*2*thumbnailPointRadius;
+                    float pointY = thumbnailPointRadius*3 + i*2*2*thumbnailPointRadius;
                     thumbnailPointList.Add(new SKPoint((float)pointX, pointY));
                 }
             }
@@ -108,7 +108,7 @@ namespace com.weldavan.client
             for(int i=0; i<thumbnailPointList.Count; i++)
             {
                 var pt = thumbnailPointList[i];
-                canvas.DrawCircle(pt, thumbnailPointRadios, paint);
+                canvas.DrawCircle(pt, thumbnailPointRadius, paint);
             }
             paint.Style = SKPaintStyle.Fill;
             paint.Color = pointColor;
@@ -117,7 +117,7 @@ namespace com.weldavan.client
                 if (IsSelectedPoint(i+1))
                 {
                     var pt = thumbnailPointList[i];
-                    canvas.DrawCircle(pt, thumbnailPointRadios, paint);
+                    canvas.DrawCircle(pt, thumbnailPointRadius, paint);
                 }
             }
         }
@@ -137,7 +137,7 @@ namespace com.weldavan.client
             for(int i=0; i<lockList.Count; i++)
             {
                 var pt = lockList[i];
-                canvas.DrawCircle(pt, pointRadios, paint);
+                canvas.DrawCircle(pt, pointRadius, paint);
             }
             paint.Style = SKPaintStyle.Fill;
             paint.Color = pointColor;
@@ -146,12 +146,12 @@ namespace com.weldavan.client
                 if (IsSelectedPoint(i+1))
                 {
                     var pt = lockList[i];
-                    canvas.DrawCircle(pt, pointRadios/2, paint);
+                    canvas.DrawCircle(pt, pointRadius/2, paint);
                 }
             }
             paint.Color = new SKColor(pointColor.Red, pointColor.Green, pointColor.Blue, 50);
             paint.StrokeCap = SKStrokeCap.Round;
-            paint.StrokeWidth = pointRadios/2;
+            paint.StrokeWidth = pointRadius/2;
             for (int j=0; j<(this.password.Count-1); j++)
             {
                 var pt1 = lockList[password[j]-1];
@@ -293,17 +293,16 @@ namespace com.weldavan.client
         }
         private float GetDistance(SKPoint p1, SKPoint p2)
         {
-            float a1 = Math.Abs(p1.X - p2.X);
-            float a2 = Math.Abs(p1.Y - p2.Y);
-            float a3 = (float)Math.Sqrt(a1 * a1 + a2 * a2);
-            return a3;
+            float dx = Math.Abs(p1.X - p2.X);
+            float dy = Math.Abs(p1.Y - p2.Y);
+            return (float)Math.Sqrt(dx * dx + dy * dy);
         }
         private bool CheckAndAddPassword(SKPoint pt)
         {
             bool isAdd = false;
             for(int i=0; i<this.lockList.Count; i++)
             {
-                if (GetDistance(pt, lockList[i]) <= this.pointRadios) 
+                if (GetDistance(pt, lockList[i]) <= this.pointRadius) 
                 {
                     int position = i+1;
                     if(password.Count == 0 || (password.Count>0 && password[password.Count-1]!=position))

@@ -18,7 +18,7 @@ namespace com.weldavan.client
         /// Reserved key inside sessionDatas that stores the session cookie value the cached entries
         /// belong to; callers using this same key would overwrite that marker.
         /// </summary>
-        private const String SESSIION_ID = "tYWDnc3RQKTsMBd8dcDDg..Z";
+        private const String SESSION_ID = "tYWDnc3RQKTsMBd8dcDDg..Z";
 
         private RuntimeEnvironment _environment;
         private static GlobalData _instance = new GlobalData();
@@ -230,9 +230,9 @@ namespace com.weldavan.client
             if (LastJSessionCookie != null)
             {
                 String sessionValue = LastJSessionCookie.Value;
-                if (sessionDatas.ContainsKey(SESSIION_ID))
+                if (sessionDatas.ContainsKey(SESSION_ID))
                 {
-                    if (sessionValue != sessionDatas[SESSIION_ID])
+                    if (sessionValue != sessionDatas[SESSION_ID])
                     {
                         isFresh = true;
                     }
@@ -245,7 +245,7 @@ namespace com.weldavan.client
                 if (isFresh)
                 {
                     sessionDatas.Clear();
-                    sessionDatas.Add(SESSIION_ID, sessionValue);
+                    sessionDatas.Add(SESSION_ID, sessionValue);
                 }
             }
         }

@@ -498,14 +498,14 @@ namespace com.weldavan.client
                     });
                 }
             });
-            var ImageSource = new ObservableCollection<View>
+            var guideImages = new ObservableCollection<View>
             {
                 new CachedImage { DownsampleToViewSize=true, Source = "guide_01.png",Aspect=Aspect.Fill},
                 new CachedImage { DownsampleToViewSize=true, Source = "guide_02.png",Aspect=Aspect.Fill},
                 new CachedImage { DownsampleToViewSize=true, Source = "guide_03.png",Aspect=Aspect.Fill},
                 new CachedImage { DownsampleToViewSize=true, Source = "guide_04.png",Aspect=Aspect.Fill}
             };
-            this._welcomeViewModel.ItemsSource = ImageSource;
+            this._welcomeViewModel.ItemsSource = guideImages;
 
         }
         private async void ButtonGoHome_Clicked(object sender, EventArgs e)
@@ -686,31 +686,31 @@ namespace com.weldavan.client
                 await ClientVersionVerify(true);
 
 
-                var redchan = "";
+                var redirectUrl = "";
                 if (GlobalData.Instance.InitConfig.AgreenmentVersion > GlobalData.Instance.RuntimeDatas.AgreenmentVersion)
                 {
-                    redchan = GlobalData.Instance.PageUrlPrefix + "/privacy-agreement/index.html?t=" + DateTime.Now.Ticks.ToString();
+                    redirectUrl = GlobalData.Instance.PageUrlPrefix + "/privacy-agreement/index.html?t=" + DateTime.Now.Ticks.ToString();
                 }
                 else
                 {
-                    redchan = GlobalData.Instance.PageUrlPrefix + "/h/Home.do";
+                    redirectUrl = GlobalData.Instance.PageUrlPrefix + "/h/Home.do";
                     if(string.IsNullOrEmpty(GlobalData.Instance.AppLinkUrl))
                     {
                         if(jumpToAd && GlobalData.Instance.InitConfig.OpenPageConfig != null && !string.IsNullOrEmpty(GlobalData.Instance.InitConfig.OpenPageConfig.JumpUrl))
                         {
-                            redchan = GlobalData.Instance.InitConfig.OpenPageConfig.JumpUrl;
+                            redirectUrl = GlobalData.Instance.InitConfig.OpenPageConfig.JumpUrl;
                         }
 
                     }
                     else
                     {
-                        redchan = GlobalData.Instance.AppLinkUrl;
+                        redirectUrl = GlobalData.Instance.AppLinkUrl;
                         GlobalData.Instance.AppLinkUrl = null;
                         
                     }
                 }
                 showHoming = true;
-                PageRedirect(redchan);
+                PageRedirect(redirectUrl);
 
                 string localClientFile = FileUtils.GetFilePath(Environment.SpecialFolder.LocalApplicationData, "Client_" + GlobalData.Instance.GetClientVersion() + ".txt");
                 if (!File.Exists(localClientFile))
@@ -1255,49 +1255,44 @@ namespace com.weldavan.client
                     {
                         string pickType = "图像文件";
                         var ftype = fileType.Split(new char[] { ',' });
-                        var ftypecnts = new List<string>();
+                        var pickTypes = new List<string>();
                         foreach (var v in ftype)
                         {
                             if (v == "0")
                             {
-                                ftypecnts.Add("图像文件");
+                                pickTypes.Add("图像文件");
                             }
                             else if (v == "1")
                             {
-                                ftypecnts.Add("Jpeg图像文件");
+                                pickTypes.Add("Jpeg图像文件");
                             }
                             else if (v == "2")
                             {
-                                ftypecnts.Add("Png图像文件");
+                                pickTypes.Add("Png图像文件");
                             }
                             else if (v == "3")
                             {
-                                ftypecnts.Add("Pdf文件");
+                                pickTypes.Add("Pdf文件");
                             }
                             else if (v == "4")
                             {
-                                ftypecnts.Add("视频文件");
+                                pickTypes.Add("视频文件");
                             }
                         }
-                        if (ftypecnts.Count == 0)
+                        if (pickTypes.Count == 0)
                         {
-                            ftypecnts.Add("图像文件");
-                            ftypecnts.Add("Jpeg图像文件");
-                            ftypecnts.Add("Png图像文件");
-                            ftypecnts.Add("Pdf文件");
-                            ftypecnts.Add("视频文件");
+                            pickTypes.Add("图像文件");
+                            pickTypes.Add("Jpeg图像文件");
+                            pickTypes.Add("Png图像文件");
+                            pickTypes.Add("Pdf文件");
+                            pickTypes.Add("视频文件");
                         }
-                        if(ftypecnts.Count == 1)
+                        if(pickTypes.Count == 1)
                         {
-                            pickType = ftypecnts[0];
-                        }else if (ftypecnts.Count > 1)
+                            pickType = pickTypes[0];
+                        }else if (pickTypes.Count > 1)
                         {
-                            var mytypes = new List<string>();
-                            for(int i = 0; i < ftypecnts.Count; i++)
-                            {
-                                mytypes.Add(ftypecnts[i]);
-                            }
-                            var result = await DisplayActionSheet("请选择文件类型","","", mytypes.ToArray());
+                            var result = await DisplayActionSheet("请选择文件类型","","", pickTypes.ToArray());
                             pickType = result;
                         }
                         var pickOptions = new PickOptions { PickerTitle = title };
@@ -1379,40 +1374,40 @@ namespace com.weldavan.client
                     {
                         string pickType = "图片";
                         var ftype = mediaType.Split(new char[] { ',' });
-                        var ftypecnts = new List<string>();
+                        var pickTypes = new List<string>();
                         foreach (var v in ftype)
                         {
                             if (v == "0") //系统图库选择照片
                             {
-                                ftypecnts.Add("照片");
+                                pickTypes.Add("照片");
                             }
                             else if (v == "1") //拍照
                             {
-                                ftypecnts.Add("拍照");
+                                pickTypes.Add("拍照");
                             }
                             else if (v == "2") //本地视频
                             {
-                                ftypecnts.Add("视频");
+                                pickTypes.Add("视频");
                             }
                             else if (v == "3") //拍摄视频
                             {
-                                ftypecnts.Add("拍摄");
+                                pickTypes.Add("拍摄");
                             }
                         }
-                        if (ftypecnts.Count == 0)
+                        if (pickTypes.Count == 0)
                         {
-                            ftypecnts.Add("照片");
-                            ftypecnts.Add("拍照");
-                            ftypecnts.Add("视频");
-                            ftypecnts.Add("拍摄");
+                            pickTypes.Add("照片");
+                            pickTypes.Add("拍照");
+                            pickTypes.Add("视频");
+                            pickTypes.Add("拍摄");
                         }
-                        if (ftypecnts.Count == 1)
+                        if (pickTypes.Count == 1)
                         {
-                            pickType = ftypecnts[0];
+                            pickType = pickTypes[0];
                         }
-                        else if (ftypecnts.Count > 1)
+                        else if (pickTypes.Count > 1)
                         {
-                            var result = await DisplayActionSheet("请选择文件类型", "", "", ftypecnts.ToArray());
+                            var result = await DisplayActionSheet("请选择文件类型", "", "", pickTypes.ToArray());
                             pickType = result;
                         }
                         var pickOptions = new MediaPickerOptions { Title = title };
@@ -1629,14 +1624,14 @@ namespace com.weldavan.client
                 if (GlobalData.Instance.LastSessionCookies != null)
                 {
                     commonService.ClearCookies();
-                    var containter = new CookieContainer();
+                    var container = new CookieContainer();
                     var serverUri = new Uri(GlobalData.Instance.PageUrlPrefix, UriKind.RelativeOrAbsolute);
                     foreach (Cookie cookieItem in GlobalData.Instance.LastSessionCookies)
                     {
-                        containter.Add(serverUri, cookieItem);
+                        container.Add(serverUri, cookieItem);
                         logger.Debug("add cookie to webview," + cookieItem.Name + "=" + cookieItem.Value);
                     }
-                    webview.Cookies = containter;
+                    webview.Cookies = container;
                 }
                 webview.Source = url;
             });
@@ -1982,8 +1977,8 @@ namespace com.weldavan.client
             string currImgUrl = GetAdImgUrl(imgUrl);
 
             MD5 md5 = System.Security.Cryptography.MD5.Create();
-            byte[] md51 = md5.ComputeHash(Encoding.UTF8.GetBytes(currImgUrl));
-            string targetFilename = Convert.ToBase64String(md51);
+            byte[] urlHash = md5.ComputeHash(Encoding.UTF8.GetBytes(currImgUrl));
+            string targetFilename = Convert.ToBase64String(urlHash);
             string targetFileExt = "";
             int dotpos = imgUrl.IndexOf("?");
             if (dotpos > 0)
@@ -2820,7 +2815,7 @@ namespace com.weldavan.client
         {
             
             lastVisitUrl = url;
-            bool refreshRequir = false;
+            bool refreshRequired = false;
             if(GlobalData.Instance.InitConfig == null)
             {
                 return;
@@ -2834,7 +2829,7 @@ namespace com.weldavan.client
                         if (navigateBarConfig != item)
                         {
                             navigateBarConfig = item;
-                            refreshRequir = true;
+                            refreshRequired = true;
                         }
                         break;
                     }
@@ -2846,7 +2841,7 @@ namespace com.weldavan.client
                         if (navigateBarConfig != item)
                         {
                             navigateBarConfig = item;
-                            refreshRequir = true;
+                            refreshRequired = true;
                         }
                         break;
                     }
@@ -2859,7 +2854,7 @@ namespace com.weldavan.client
                         if (navigateBarConfig != item)
                         {
                             navigateBarConfig = item;
-                            refreshRequir = true;
+                            refreshRequired = true;
                         }
                         break;
                     }
@@ -2872,7 +2867,7 @@ namespace com.weldavan.client
                     if (navigateBarConfig != null)
                     {
                         navigateBarConfig = null;
-                        refreshRequir = true;
+                        refreshRequired = true;
                     }
                 }
             }catch(Exception e)
@@ -2880,7 +2875,7 @@ namespace com.weldavan.client
                 logger.Error(e, "RefreshTitleBarByUrl error: " + e.Message);
             }
             
-            if (refreshRequir)
+            if (refreshRequired)
             {
                 RefreshTitleBar();
             }
