@@ -33,9 +33,7 @@ namespace com.weldavan.client
 
                 using (var ic = rm.CreateEncryptor())
                 {
-                    var data = ic.TransformFinalBlock(src, 0, src.Length);
-
-                    return data;
+                    return ic.TransformFinalBlock(src, 0, src.Length);
                 }
             }
             
@@ -102,9 +100,7 @@ namespace com.weldavan.client
 
                 using (var ic = rm.CreateDecryptor())
                 {
-                    var data = ic.TransformFinalBlock(src, 0, src.Length);
-
-                    return data;
+                    return ic.TransformFinalBlock(src, 0, src.Length);
                 }
             }
          

@@ -830,8 +830,7 @@ namespace com.weldavan.client
             await SecurityStoreUtils.SaveGesturePasswordUserToken("");
             await SecurityStoreUtils.SaveGesturePasswordToken("");
 
-            var secData = "";
-            secData = "'0000','成功','" + oldToken + "'";
+            var secData = "'0000','成功','" + oldToken + "'";
             var js = lastNativeCommand.CallBack + "(" + secData + ")";
             Eval(js);
         }
@@ -1086,20 +1085,17 @@ namespace com.weldavan.client
                 var relateFilePath = visualFilePath.Substring(5);
                 var fileFullPath = FileUtils.GetTempFilePath(relateFilePath);
                 var data = FileUtils.ReadTextFile(fileFullPath);
-                var s = await SecurityUtils.DecryptToString(GlobalData.Instance.MemoryDataSecurityKey, data);
-                filePath = s;
+                filePath = await SecurityUtils.DecryptToString(GlobalData.Instance.MemoryDataSecurityKey, data);
             }
             return filePath;
         }
         private async Task<string> GetVisualFilePath(string realFilePath)
         {
-            string res = await SecurityUtils.Encrypt(GlobalData.Instance.MemoryDataSecurityKey, realFilePath);
-            string mydata = res;
+            string encryptedPath = await SecurityUtils.Encrypt(GlobalData.Instance.MemoryDataSecurityKey, realFilePath);
             var filename = Utils.GetNewGuid();
             var filepath = FileUtils.GetTempFilePath(filename);
-            FileUtils.WriteTextFile(filepath, mydata);
-            var mfp = "fp://"+filename;
-            return mfp;
+            FileUtils.WriteTextFile(filepath, encryptedPath);
+            return "fp://"+filename;
         }
 
         private async Task ReadFileContent(NativeCommand command)
@@ -1133,13 +1129,11 @@ namespace com.weldavan.client
                 var content = new byte[]{ };
                 if (isEncryptFile)
                 {
-                    var data = await SecurityStoreUtils.ReadFromFile(filePath);
-                    content = data;
+                    content = await SecurityStoreUtils.ReadFromFile(filePath);
                 }
                 else
                 {
-                    var data = await FileUtils.ReadFromFile(filePath);
-                    content = data;
+                    content = await FileUtils.ReadFromFile(filePath);
                 }
                 if (content != null)
                 {
@@ -1193,13 +1187,11 @@ namespace com.weldavan.client
                 var content = new byte[] { };
                 if (isEncryptFile)
                 {
-                    var data = await SecurityStoreUtils.ReadFromFile(filePath);
-                    content = data;
+                    content = await SecurityStoreUtils.ReadFromFile(filePath);
                 }
                 else
                 {
-                    var data = await FileUtils.ReadFromFile(filePath);
-                    content = data;
+                    content = await FileUtils.ReadFromFile(filePath);
                 }
 
                 //处理图片，保证尺寸不要太大
@@ -1292,8 +1284,7 @@ namespace com.weldavan.client
                             pickType = pickTypes[0];
                         }else if (pickTypes.Count > 1)
                         {
-                            var result = await DisplayActionSheet("请选择文件类型","","", pickTypes.ToArray());
-                            pickType = result;
+                            pickType = await DisplayActionSheet("请选择文件类型","","", pickTypes.ToArray());
                         }
                         var pickOptions = new PickOptions { PickerTitle = title };
                         if (pickType == "图像文件")
@@ -1407,8 +1398,7 @@ namespace com.weldavan.client
                         }
                         else if (pickTypes.Count > 1)
                         {
-                            var result = await DisplayActionSheet("请选择文件类型", "", "", pickTypes.ToArray());
-                            pickType = result;
+                            pickType = await DisplayActionSheet("请选择文件类型", "", "", pickTypes.ToArray());
                         }
                         var pickOptions = new MediaPickerOptions { Title = title };
                         FileResult myFileResult = null;
@@ -1678,8 +1668,7 @@ namespace com.weldavan.client
                         certExist = imssdkService.CertExists(signIdKey);
                         if (!certExist)
                         {
-                            var ret = await imssdkService.CertDownload(signIdKey);
-                            certExist = ret;
+                            certExist = await imssdkService.CertDownload(signIdKey);
 
                             certExist = imssdkService.CertExists(signIdKey);
                         }
@@ -1766,7 +1755,6 @@ namespace com.weldavan.client
             int tryCount = 0;
             bool shareLog = false;
 
-            var mfirstChange = false;
             while (!successed)
             {
 
@@ -1807,8 +1795,7 @@ namespace com.weldavan.client
                     req.EncryptParam = GlobalData.Instance.RuntimeEncKeys.Keys.First();
                     req.SignParam = GlobalData.Instance.RuntimeSignKeys.Keys.First();
 
-                    ServerResponse res1 = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, 60);
-                    res = res1;
+                    res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, 60);
                 }
 
                 if (res.Code == "0000")
@@ -1865,8 +1852,7 @@ namespace com.weldavan.client
                             await MainThread.InvokeOnMainThreadAsync(async () => {
                                 if (GlobalData.Instance.AllowLog)
                                 {
-                                    var shareLogResult = await DisplayAlert("提示信息", "所有服务器无法访问", "分享日志", "取消");
-                                    shareLog = shareLogResult;
+                                    shareLog = await DisplayAlert("提示信息", "所有服务器无法访问", "分享日志", "取消");
                                     if (shareLog)
                                     {
                                         await LocalShareCurrentLog();
@@ -2360,8 +2346,7 @@ namespace com.weldavan.client
                 request.IsGuomiServer = false;
             }
 
-            var response = await CallNormalServer(baseAddress, request, timeout, querySessionId);
-            return response;
+            return await CallNormalServer(baseAddress, request, timeout, querySessionId);
         }
 
 
@@ -2375,8 +2360,7 @@ namespace com.weldavan.client
                 string data = request.Data;
                 if (request.EncryptMethod == "1")
                 {
-                    string d9 = await SecurityUtils.Encrypt(GlobalData.Instance.GetEncKey(request.EncryptParam), request.Data);
-                    data = d9;
+                    data = await SecurityUtils.Encrypt(GlobalData.Instance.GetEncKey(request.EncryptParam), request.Data);
                 }
                 else
                 {
@@ -2428,7 +2412,6 @@ namespace com.weldavan.client
                 PostResponse response = await imssdkService.PostUrlToString(baseAddress, request.Url, postData1, headers, null, JSESSIONIDs, querySessionId, timeout);
                 if (response.ResponseCode == 200)
                 {
-                    string responseText = response.ResponseData;
                     res = this.ParseServerResponse(response.ResponseData);
 
                     if (res.Code == "0000" && res.Data != null)
@@ -2438,8 +2421,7 @@ namespace com.weldavan.client
                         if (res.EncryptMethod == "1")
                         {
 
-                            var msrcData = await SecurityUtils.Decrypt(GlobalData.Instance.GetEncKey(res.EncryptParam), res.Data);
-                            srcData = msrcData;
+                            srcData = await SecurityUtils.Decrypt(GlobalData.Instance.GetEncKey(res.EncryptParam), res.Data);
                         }
                         else
                         {
@@ -2449,8 +2431,7 @@ namespace com.weldavan.client
                         {
                             srcData = SecurityStoreUtils.Decompress(srcData);
                         }
-                        var value = Encoding.UTF8.GetString(srcData);
-                        res.Data = value;
+                        res.Data = Encoding.UTF8.GetString(srcData);
 
                     }
                     res.ReturnCookies = response.ResponseCookies;
@@ -2478,8 +2459,7 @@ namespace com.weldavan.client
                 string data = request.Data;
                 if (request.EncryptMethod == "1")
                 {
-                    string d9 = await SecurityUtils.Encrypt(GlobalData.Instance.GetEncKey(request.EncryptParam), request.Data);
-                    data = d9;
+                    data = await SecurityUtils.Encrypt(GlobalData.Instance.GetEncKey(request.EncryptParam), request.Data);
                 }
                 else
                 {
@@ -2515,7 +2495,7 @@ namespace com.weldavan.client
                 headers.Add("clientVersion", request.ClientVersion);
 
                 PostResponse response;
-                if (request.IsGuomiServer || request.IsGuomiServer)
+                if (request.IsGuomiServer)
                 {
                     string JSESSIONIDs = "";
                     if (!querySessionId)
@@ -2606,8 +2586,7 @@ namespace com.weldavan.client
 
                     if (res.EncryptMethod == "1")
                     {
-                        var msrcData = await SecurityUtils.Decrypt(GlobalData.Instance.GetEncKey(res.EncryptParam), res.Data);
-                        srcData = msrcData;
+                        srcData = await SecurityUtils.Decrypt(GlobalData.Instance.GetEncKey(res.EncryptParam), res.Data);
                     }
                     else
                     {
@@ -2617,8 +2596,7 @@ namespace com.weldavan.client
                     {
                         srcData = SecurityStoreUtils.Decompress(srcData);
                     }
-                    var value = Encoding.UTF8.GetString(srcData);
-                    res.Data = value;
+                    res.Data = Encoding.UTF8.GetString(srcData);
                     res.ReturnCookies = response.ResponseCookies;
                 }
             }
@@ -2654,8 +2632,7 @@ namespace com.weldavan.client
                     await SecurityStoreUtils.SaveGesturePasswordUserToken(nextUserToken);
                     await SecurityStoreUtils.SaveGesturePasswordToken(token);
 
-                    var secData = "";
-                    secData = "'0000','成功','" + nextUserToken + "'";
+                    var secData = "'0000','成功','" + nextUserToken + "'";
 
                     var js = lastNativeCommand.CallBack + "(" + secData + ")";
                     Eval(js);
@@ -2667,8 +2644,7 @@ namespace com.weldavan.client
                 if (page.OperateResult == GesturePasswordPage.Result.ValidPasswordSuccess)
                 {
                     //验证成功
-                    var DL = await SecurityStoreUtils.ReadGesturePasswordUserToken();
-                    var userToken = DL;
+                    var userToken = await SecurityStoreUtils.ReadGesturePasswordUserToken();
                     var secData = "'0000','成功','" + userToken + "'";
 
                     var js = lastNativeCommand.CallBack + "(" + secData + ")";
@@ -2695,8 +2671,7 @@ namespace com.weldavan.client
                 else if (page.OperateResult == GesturePasswordPage.Result.ValidPasswordChange)
                 {
                     //切换账户
-                    var oldToken = await SecurityStoreUtils.ReadGesturePasswordUserToken();
-                    var userToken = oldToken;
+                    var userToken = await SecurityStoreUtils.ReadGesturePasswordUserToken();
                     var secData = "'0001','失败','" + userToken + "'";
 
                     var js = lastNativeCommand.CallBack + "(" + secData + ")";
@@ -2705,8 +2680,7 @@ namespace com.weldavan.client
                 else if (page.OperateResult == GesturePasswordPage.Result.ValidPasswordFail)
                 {
                     //验证失败
-                    var oldToken = await SecurityStoreUtils.ReadGesturePasswordUserToken();
-                    var userToken = oldToken;
+                    var userToken = await SecurityStoreUtils.ReadGesturePasswordUserToken();
                     var secData = "'0001','失败','" + userToken + "'";
 
                     var js = lastNativeCommand.CallBack + "(" + secData + ")";

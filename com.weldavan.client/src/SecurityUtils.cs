@@ -30,8 +30,7 @@ namespace com.weldavan.client
                 aesAlg.Mode = CipherMode.CBC;
                 aesAlg.Padding = PaddingMode.PKCS7;
                 aesAlg.GenerateKey();
-                string key = Convert.ToBase64String(aesAlg.Key);
-                return key;
+                return Convert.ToBase64String(aesAlg.Key);
             }
         }
 
@@ -179,22 +178,19 @@ namespace com.weldavan.client
         public static async Task<string> Encrypt(string key, byte[] src)
         {
             byte[] k = Convert.FromBase64String(key);
-            var rs = await Encrypt(k, src);
-            return rs;
+            return await Encrypt(k, src);
         }
 
         public static async Task<string> Encrypt(byte[] key, string src)
         {
             byte[] s = Encoding.UTF8.GetBytes(src);
-            var rs = await Encrypt(key, s);
-            return rs;
+            return await Encrypt(key, s);
         }
 
         public static async Task<string> Encrypt(string key, string src)
         {
             byte[] k = Convert.FromBase64String(key);
-            var rs = await Encrypt(k, src);
-            return rs;
+            return await Encrypt(k, src);
         }
 
         /// <summary>
@@ -332,8 +328,7 @@ namespace com.weldavan.client
         public static async Task<byte[]> Decrypt(string key, Stream inStream)
         {
             byte[] k = Convert.FromBase64String(key);
-            var rs = await Decrypt(k, inStream);
-            return rs;
+            return await Decrypt(k, inStream);
         }
 
         /// <summary>
@@ -347,8 +342,7 @@ namespace com.weldavan.client
                 MemoryStream ms = new MemoryStream();
                 await ms.WriteAsync(src, 0, src.Length);
                 ms.Position = 0;
-                byte[] rs = await Decrypt(key, ms);
-                return rs;
+                return await Decrypt(key, ms);
             }
             catch (Exception ex)
             {
@@ -360,8 +354,7 @@ namespace com.weldavan.client
         public static async Task<byte[]> Decrypt(string key, byte[] src)
         {
             byte[] k = Convert.FromBase64String(key);
-            var rs = await Decrypt(k, src);
-            return rs;
+            return await Decrypt(k, src);
         }
 
         /// <summary>
@@ -371,15 +364,13 @@ namespace com.weldavan.client
         public static async Task<byte[]> Decrypt(byte[] key, string src)
         {
             byte[] s = Convert.FromBase64String(src);
-            var rs = await Decrypt(key, s);
-            return rs;
+            return await Decrypt(key, s);
         }
 
         public static async Task<byte[]> Decrypt(string key, string src)
         {
             byte[] k = Convert.FromBase64String(key);
-            var rs = await Decrypt(k, src);
-            return rs;
+            return await Decrypt(k, src);
         }
 
         public static async Task<string> DecryptToString(byte[] key, Stream inStream)
@@ -392,8 +383,7 @@ namespace com.weldavan.client
         public static async Task<string> DecryptToString(string key, Stream inStream)
         {
             byte[] k = Convert.FromBase64String(key);
-            var rs = await DecryptToString(k, inStream);
-            return rs;
+            return await DecryptToString(k, inStream);
         }
 
         public static async Task<string> DecryptToString(byte[] key, string src)

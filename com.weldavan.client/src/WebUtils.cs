@@ -32,8 +32,7 @@ namespace com.weldavan.client
         /// </summary>
         public static async Task<string> RequestUrlToStringAsync(string url)
         {
-            string ret = await client.GetStringAsync(url);
-            return ret;
+            return await client.GetStringAsync(url);
         }
 
         /// <summary>
