@@ -184,7 +184,7 @@ namespace com.weldavan.client
 
                     commonService.EnableScreenCapture();
                 }
-                if (!clientInfoUploadFinished && e.Url.IndexOf("/h/Home.do") >= 0)
+                if (!clientInfoUploadFinished && e.Url.IndexOf(GlobalData.IndexUrl) >= 0)
                 {
                     clientInfoUploadFinished = true;
                     initImsSdk();
@@ -689,11 +689,11 @@ namespace com.weldavan.client
                 var redirectUrl = "";
                 if (GlobalData.Instance.InitConfig.AgreenmentVersion > GlobalData.Instance.RuntimeDatas.AgreenmentVersion)
                 {
-                    redirectUrl = GlobalData.Instance.PageUrlPrefix + "/privacy-agreement/index.html?t=" + DateTime.Now.Ticks.ToString();
+                    redirectUrl = GlobalData.Instance.PageUrlPrefix + GlobalData.PrivacyProtocolUrl + "?t=" + DateTime.Now.Ticks.ToString();
                 }
                 else
                 {
-                    redirectUrl = GlobalData.Instance.PageUrlPrefix + "/h/Home.do";
+                    redirectUrl = GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl;
                     if(string.IsNullOrEmpty(GlobalData.Instance.AppLinkUrl))
                     {
                         if(jumpToAd && GlobalData.Instance.InitConfig.OpenPageConfig != null && !string.IsNullOrEmpty(GlobalData.Instance.InitConfig.OpenPageConfig.JumpUrl))
@@ -860,7 +860,7 @@ namespace com.weldavan.client
             int agreementVersion = int.Parse(command.Params["agreementVersion"]);
             GlobalData.Instance.RuntimeDatas.AgreenmentVersion = agreementVersion;
             await SecurityStoreUtils.SaveRuntimeData();
-            PageRedirect(GlobalData.Instance.PageUrlPrefix + "/h/Home.do");
+            PageRedirect(GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl);
         }
 
         private async Task ReadData(NativeCommand command)
@@ -1583,7 +1583,7 @@ namespace com.weldavan.client
             string url = command.Params["url"];
             if (string.IsNullOrEmpty(url))
             {
-                url = GlobalData.Instance.PageUrlPrefix + "/h/Home.do";
+                url = GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl;
             }
             else if (url.StartsWith("/"))
             {
@@ -1605,7 +1605,7 @@ namespace com.weldavan.client
                 }
                 url = GlobalData.Instance.PageUrlPrefix + url;
             }
-            if (GlobalData.Instance.Environment.Name == "键盘测试" && url == (GlobalData.Instance.PageUrlPrefix + "/h/Home.do"))
+            if (GlobalData.Instance.Environment.Name == "键盘测试" && url == (GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl))
             {
                 url = GlobalData.Instance.PageUrlPrefix + "/test.html";
             }
@@ -1783,7 +1783,7 @@ namespace com.weldavan.client
                 req.RequestId = Utils.GetNewGuid();
                 req.Timestamp = GetJavaTimestamp();
 
-                ServerResponse res = await CallServer(channelUrl, req, 60);
+                ServerResponse res = await CallServer(channelUrl, req, GlobalData.SERVER_CALL_TIMEOUT);
 
                 if (res.Code == "1009")
                 {
@@ -1795,7 +1795,7 @@ namespace com.weldavan.client
                     req.EncryptParam = GlobalData.Instance.RuntimeEncKeys.Keys.First();
                     req.SignParam = GlobalData.Instance.RuntimeSignKeys.Keys.First();
 
-                    res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, 60);
+                    res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, GlobalData.SERVER_CALL_TIMEOUT);
                 }
 
                 if (res.Code == "0000")
@@ -1839,7 +1839,7 @@ namespace com.weldavan.client
                     else
                     {
                         var guomiServer = GlobalData.Instance.RuntimeServerUrlsQuery(channelType);
-                        if(guomiServer!=null && guomiServer.Url.StartsWith("guomi://"))
+                        if(guomiServer!=null && guomiServer.Url.StartsWith(GlobalData.GUOMI_PREFIX))
                         {
                             guomiServer.IsError = true;
                         }
@@ -1917,7 +1917,7 @@ namespace com.weldavan.client
         private async Task ClientConfigQuery()
         {
             var req = new ServerRequest();
-            req.Url = GlobalData.Instance.CurrentServerUrlPrefix + "/app/queryClientConfig.do";
+            req.Url = GlobalData.Instance.CurrentServerUrlPrefix + GlobalData.ClientConfigQueryUrl;
             req.RequestId = Utils.GetNewGuid();
             req.Timestamp = GetJavaTimestamp();
             req.Data = "";
@@ -1930,7 +1930,7 @@ namespace com.weldavan.client
             req.ClientType = GlobalData.Instance.GetClientType();
             req.ClientVersion = GlobalData.Instance.GetClientVersion();
 
-            var res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, 60);
+            var res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, GlobalData.SERVER_CALL_TIMEOUT);
 
             if (res.Code == "0000" && !string.IsNullOrEmpty(res.Data) && res.Data != "null")
             {
@@ -2147,7 +2147,7 @@ namespace com.weldavan.client
         private async Task<int> ClientVersionVerify(string serverUrl)
         {
             ServerRequest req = new ServerRequest();
-            req.Url = serverUrl + "/app/clientVersionCheck.do";
+            req.Url = serverUrl + GlobalData.ClientVerifyUrl;
             req.RequestId = Utils.GetNewGuid();
             req.Timestamp = GetJavaTimestamp();
             req.Data = "clientId=" + GlobalData.Instance.ClientId + "&clientSign=" + GlobalData.Instance.ClientSign;
@@ -2242,7 +2242,7 @@ namespace com.weldavan.client
             data = data + "&p17=" + HttpUtility.UrlEncode(ci.p17);
             data = data + "&p18=" + HttpUtility.UrlEncode(ci.p18);
 
-            string url = GlobalData.Instance.CurrentServerUrlPrefix + "/app/recordClientInfo.do";
+            string url = GlobalData.Instance.CurrentServerUrlPrefix + GlobalData.ClientInfoUploadUrl;
             string signType = "1";
             string encType = "1";
 
@@ -2260,7 +2260,7 @@ namespace com.weldavan.client
             req.ClientType = GlobalData.Instance.GetClientType();
             req.ClientVersion = GlobalData.Instance.GetClientVersion();
 
-            var res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, 60);
+            var res = await CallServer(GlobalData.Instance.CurrentServerUrlPrefix, req, GlobalData.SERVER_CALL_TIMEOUT);
         }
 
         private ServerResponse ParseServerResponse(string response)
@@ -2335,10 +2335,10 @@ namespace com.weldavan.client
 
         private async Task<ServerResponse> CallServer(string baseAddress, ServerRequest request, int timeout, bool querySessionId = false)
         {
-            if(baseAddress.StartsWith("guomi://"))
+            if(baseAddress.StartsWith(GlobalData.GUOMI_PREFIX))
             {
-                baseAddress = baseAddress.Replace("guomi://", "https://");
-                request.Url = request.Url.Replace("guomi://", "https://");
+                baseAddress = baseAddress.Replace(GlobalData.GUOMI_PREFIX, "https://");
+                request.Url = request.Url.Replace(GlobalData.GUOMI_PREFIX, "https://");
                 request.IsGuomiServer = true;
             }
             else
@@ -2763,11 +2763,11 @@ namespace com.weldavan.client
         private bool GoPrePage()
         {
             logger.Debug("lastVisitUrl="+lastVisitUrl);
-            if(lastVisitUrl.StartsWith(GlobalData.Instance.PageUrlPrefix + "/h/Home.do"))
+            if(lastVisitUrl.StartsWith(GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl))
             {
                 return false;
             }
-            if(lastVisitUrl.StartsWith(GlobalData.Instance.PageUrlPrefix + "/privacy-agreement/index.html"))
+            if(lastVisitUrl.StartsWith(GlobalData.Instance.PageUrlPrefix + GlobalData.PrivacyProtocolUrl))
             {
                 return false;
             }
@@ -2780,7 +2780,7 @@ namespace com.weldavan.client
             }
             else
             {
-                this.PageRedirect(GlobalData.Instance.PageUrlPrefix + "/h/Home.do");
+                this.PageRedirect(GlobalData.Instance.PageUrlPrefix + GlobalData.IndexUrl);
                 return true;
             }
         }
