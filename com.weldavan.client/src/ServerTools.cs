@@ -175,7 +175,7 @@ namespace com.weldavan.client
         /// FormUrlEncodedContent throws on null. Stored session cookies are always added and none
         /// are returned.
         /// </summary>
-        public async Task<PostResponse> UploadFileAsync1(string url, Dictionary<string, string> postData, Dictionary<string, string> headers, string[] files)
+        public async Task<PostResponse> UploadFileAsync(string url, Dictionary<string, string> postData, Dictionary<string, string> headers, string[] files)
         {
 
             logger.Debug("upload to server: " + url);
